@@ -48,6 +48,36 @@ namespace SearchInDB.Tests {
 		}
 
 		[Fact]
+		public void Search_WhileRunning_KeepsDatabaseAndGoLocked () {
+			using ( mainForm form = new mainForm () ) {
+				form.Show ();
+				Timer login = new Timer ();
+				login.Tick += ( sender, e ) => {
+					login.Stop ();
+					Form connector = Application.OpenForms["Connector"];
+					connector.Controls["txtServer"].Text = fixture.ServerName;
+					connector.Controls["txtLogin"].Text = "sa";
+					( (Button) connector.Controls["btnOK"] ).PerformClick ();
+				};
+				login.Start ();
+				( (Button) form.Controls["btnConnToServer"] ).PerformClick ();
+
+				ComboBox databases = (ComboBox) form.Controls["cboDatabases"];
+				databases.SelectedItem = "Shop";
+				form.Controls["txtSearchText"].Text = "smith";
+				( (Button) form.Controls["btnGo"] ).PerformClick ();
+
+				Assert.False ( databases.Enabled );
+				form.Controls["txtSearchText"].Text = "smit";
+				Assert.False ( form.Controls["btnGo"].Enabled );
+
+				while ( !databases.Enabled )
+					Application.DoEvents ();
+				Assert.True ( form.Controls["btnGo"].Enabled );
+			}
+		}
+
+		[Fact]
 		public void Search_NoMatch_GivesEmptyList () {
 			DBSearch dbSearch = new DBSearch ( fixture.Builder ( "Shop" ) );
 			List<SearchResult> results;

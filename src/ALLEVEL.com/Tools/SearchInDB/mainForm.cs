@@ -319,6 +319,7 @@ namespace SearchInDB {
 			searchText = txtSearchText.Text;
 			gridResult.DataSource = null;
 			btnGo.Enabled = false;
+			cboDatabases.Enabled = false;
 			toolStripProgressBar1.Visible = true;
 
 			//Run the worker
@@ -341,6 +342,7 @@ namespace SearchInDB {
 			//Hide progress bar
 			toolStripProgressBar1.Visible = false;
 			btnGo.Enabled = true;
+			cboDatabases.Enabled = true;
 
 			if ( e.Error != null ) {
 				MessageBox.Show ( e.Error.Message, Text );
@@ -362,7 +364,8 @@ namespace SearchInDB {
 		{
 			btnGo.Enabled = ( dbSearch != null
 								&& cboDatabases.SelectedIndex >= 0
-								&& !string.IsNullOrEmpty ( txtSearchText.Text ) );
+								&& !string.IsNullOrEmpty ( txtSearchText.Text )
+								&& !worker.IsBusy );
 		}
 
 		private void txtSearchText_TextChanged ( object sender, EventArgs e )
